@@ -123,7 +123,7 @@ namespace InterfazCOT
                             enviarM = false;
                             enviarMOk = false;
 
-                            SetResults(valores, ref flag, ref enviarM, ref enviarMOk);
+                            SetResults(ref valores, ref flag, ref enviarM, ref enviarMOk);
 
                             if (enviarM == true)
                             {
@@ -177,7 +177,7 @@ namespace InterfazCOT
             }
         }
 
-        public static void SetResults(modGlobal.ty_res valores, ref bool p_flag, ref bool enviarMail, ref bool enviarMailOk)
+        public static void SetResults(ref modGlobal.ty_res valores, ref bool p_flag, ref bool enviarMail, ref bool enviarMailOk)
         {
             ADODB.Recordset recset = new ADODB.Recordset();
             ADODB.Connection dbconn = new ADODB.Connection();
