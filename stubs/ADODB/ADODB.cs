@@ -1,7 +1,6 @@
 // Stand-in for Microsoft ActiveX Data Objects (ADODB, msado15): ADO is COM and can't be
 // loaded here. Only the members InterfazCOT calls; it hands on to MariaDB through
 // MySqlConnector and turns the T-SQL that InterfazCOT sends into MariaDB's.
-using System;
 using System.Data;
 using System.Text.RegularExpressions;
 using MySqlConnector;
@@ -80,17 +79,11 @@ namespace ADODB
 
         public void MoveFirst() { position = 0; }
 
-        public void MoveLast()
-        {
-            if (rows.Rows.Count == 0)
-            {
-                throw new InvalidOperationException("Either BOF or EOF is True, or the current record has been deleted.");
-            }
-            position = rows.Rows.Count - 1;
-        }
+        public void MoveLast() { position = rows.Rows.Count - 1; }
 
         public void Close() { rows = null; }
 
+        // with no current record (BOF or EOF) the row lookup throws, as ADO does
         public Fields Fields
         {
             get { return new Fields(rows.Rows[position]); }

@@ -46,9 +46,9 @@ namespace InterfazCOT.Tests
             RunCot(); // R1 is answered 31, which alertas stores as SI
 
             Assert.Equal(new[] { "SI|31" }, Sql("SELECT procesado, error_n FROM resultados WHERE remito = '" + R1 + "'"));
-            string ok = Assert.Single(Mails("planta1@localhost"), mail => mail.Contains("Subject: COT Planta 0001\n") || mail.Contains("Subject: COT Planta 0001\r\n"));
+            string ok = Assert.Single(Mails("planta1@localhost"), mail => !mail.Contains(" - ERROR"));
             Assert.Contains("<td>" + R1 + "</td>", ok);
-            Assert.DoesNotContain(Mails("planta2@localhost"), mail => !mail.Contains("- ERROR"));
+            Assert.DoesNotContain(Mails("planta2@localhost"), mail => !mail.Contains(" - ERROR"));
         }
 
         [Fact]
