@@ -1,7 +1,5 @@
-using InterfazCOT;
 using System;
 using System.IO;
-using System.Data;
 using System.Net.Mail;
 using System.Collections.Generic;
 

@@ -2,9 +2,7 @@ using System;
 using SAP.Connector;
 
 using System.Data;
-using System.Data.SqlClient;
 using ADODB;
-using Microsoft.SqlServer.Server;
 
 
 using ProxyCOT;
