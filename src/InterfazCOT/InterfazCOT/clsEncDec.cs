@@ -66,9 +66,8 @@ namespace InterfazCOT
             // First we need to turn the input string into a byte array. 
             // We presume that Encoding.Unicode is implemented as a default
             // encoding throughout this application. 
-            string Password1 = pwdCrypt;
             byte[] clearBytes = Encoding.Unicode.GetBytes(clearText);
-            PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password1,
+            PasswordDeriveBytes pdb = new PasswordDeriveBytes(pwdCrypt,
                new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
             return Convert.ToBase64String(Encrypt(clearBytes,
@@ -131,9 +130,8 @@ namespace InterfazCOT
             // First we need to turn the input string into a byte array.
             // We presume that Encoding.Unicode is implemented as a
             // default encoding throughout this application  
-            string Password1 = pwdCrypt;
             byte[] cipherBytes = Convert.FromBase64String(cipherText);
-            PasswordDeriveBytes pdb = new PasswordDeriveBytes(Password1,
+            PasswordDeriveBytes pdb = new PasswordDeriveBytes(pwdCrypt,
                new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
         0x00, 0x00, 0x00, 0x00, 0x00 });
             byte[] decryptedData = Decrypt(cipherBytes,

@@ -10,7 +10,6 @@ namespace InterfazCOT
         public static string GetFileName()
         {
             string fecha;
-            string sfecha;
             string nFileName = "";
             int secuencia = 0;
             string secStr;
@@ -25,11 +24,11 @@ namespace InterfazCOT
             recseqNumber.Open("SELECT isnull(max(secuencia),0)+1 secuencia, convert(varchar,getdate(),112) Fecha From archivos  WHERE convert(varchar,fecha,103)=convert(varchar,getdate(),103)",
                 modGlobal.dbconn, ADODB.CursorTypeEnum.adOpenStatic, ADODB.LockTypeEnum.adLockOptimistic, -1);
 
-            secuencia = Convert.ToInt32(Convert.ToDouble(recseqNumber.Fields["secuencia"].Value));
+            secuencia = Convert.ToInt32(recseqNumber.Fields["secuencia"].Value);
             fecha = Convert.ToString(recseqNumber.Fields["Fecha"].Value);
             recseqNumber.Close();
 
-            secStr = Convert.ToString(secuencia).PadLeft(6, Convert.ToChar("0"));
+            secStr = secuencia.ToString().PadLeft(6, '0');
             nFileName = "TB_00000000000_001001_" + fecha + "_" + secStr + ".txt";
 
             //Grabo la secuencia

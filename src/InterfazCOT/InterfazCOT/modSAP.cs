@@ -30,11 +30,9 @@ namespace InterfazCOT
             LIKPUKTable e_vbeln = new LIKPUKTable();
             IXVIVAN_GIS_TA_COT_INTERFACE_LINETable result = new IXVIVAN_GIS_TA_COT_INTERFACE_LINETable();
             string l_archivo = null;
-            int codError = 0;
             string l_descr = string.Empty;
             string archivo = string.Empty;
             modGlobal.ty_parm_rfc dParams = new modGlobal.ty_parm_rfc(null);
-            Recordset rsTest = new Recordset();
             string rutaArchivo = string.Empty;
 
          try
@@ -70,7 +68,7 @@ namespace InterfazCOT
                                 l_archivo = "";
                             }
                             ficheroReader.Close();
-                            if (Convert.ToString(l_archivo).Trim() == "")
+                            if (l_archivo.Trim() == "")
                             {
                                 fecha = string.Format("{0:yyyyMMdd}", System.DateTime.Today);
                             }

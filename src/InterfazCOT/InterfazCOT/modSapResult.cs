@@ -42,7 +42,7 @@ namespace InterfazCOT
                 System.IO.File.WriteAllText(ao, l_resultado);
                 Console.Write(l_resultado);
 
-                resultado_XML.LoadXml(l_resultado.TrimStart(new char[] { }));
+                resultado_XML.LoadXml(l_resultado.TrimStart());
 
 
                 foreach (XmlElement respuesta in resultado_XML.GetElementsByTagName("TBCOMPROBANTE"))
