@@ -35,11 +35,11 @@ namespace InterfazCOT
 
             try
             {
-                string ao = modGlobal.recset.Fields["path"].Value?.ToString() + "Archivos\\Resultados\\RES_" + archivo;
+                string ruta_resultado = modGlobal.recset.Fields["path"].Value?.ToString() + "Archivos\\Resultados\\RES_" + archivo;
 
 
                 string[] lines = System.IO.File.ReadAllLines(modGlobal.recset.Fields["path"].Value?.ToString() + "Archivos\\" + archivo);
-                System.IO.File.WriteAllText(ao, l_resultado);
+                System.IO.File.WriteAllText(ruta_resultado, l_resultado);
                 Console.Write(l_resultado);
 
                 resultado_XML.LoadXml(l_resultado.TrimStart());
@@ -49,26 +49,26 @@ namespace InterfazCOT
                 {
                     XmlNodeList ncomprobante = respuesta.GetElementsByTagName("numeroComprobante");
                     valores.ncomprobante = ncomprobante[0].InnerText;
-                    XmlNodeList a_integ = respuesta.GetElementsByTagName("nombreArchivo");
-                    valores.archivo = a_integ[0].InnerText;
+                    XmlNodeList nombre_archivo = respuesta.GetElementsByTagName("nombreArchivo");
+                    valores.archivo = nombre_archivo[0].InnerText;
                     XmlNodeList cod_integrid = respuesta.GetElementsByTagName("codigoIntegridad");
                     valores.cintegridad = cod_integrid[0].InnerText;
                     XmlNodeList val_remitos = respuesta.GetElementsByTagName("validacionesRemitos");
 
                     if (val_remitos.Count > 0)
                     {
-                        foreach (XmlElement util_remitos in ((XmlElement)val_remitos[0]).GetElementsByTagName("remito"))
+                        foreach (XmlElement remito in ((XmlElement)val_remitos[0]).GetElementsByTagName("remito"))
                         {
                             valores.remito = "";
                             valores.procesado = "";
                             valores.error_n = "";
                             valores.error_d = "";
 
-                            XmlNodeList numero_unico = util_remitos.GetElementsByTagName("numeroUnico");
+                            XmlNodeList numero_unico = remito.GetElementsByTagName("numeroUnico");
                             valores.remito = numero_unico[0].InnerText;
-                            XmlNodeList procesado = util_remitos.GetElementsByTagName("procesado");
+                            XmlNodeList procesado = remito.GetElementsByTagName("procesado");
                             valores.procesado = procesado[0].InnerText;
-                            XmlNodeList errores = util_remitos.GetElementsByTagName("errores");
+                            XmlNodeList errores = remito.GetElementsByTagName("errores");
 
                             if (errores.Count > 0)
                             {
